@@ -62,9 +62,9 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
                             }
 
 
-                            // The CosmosDbService interface is excluded here because the generic
-                            // CosmosDB registration below covers it.
-                            if (returnInterface is not null && !returnInterface.Name.Contains("CosmosDbService"))
+                            // Generic services (CosmosDbService, SearchService, TableService) are
+                            // excluded here because the generic registrations below cover them.
+                            if (returnInterface is not null && !type.IsGenericTypeDefinition)
                             {
                                 Console.WriteLine("Registering: " + type.Name + " with interface: " + returnInterface.Name);
                                 services.AddSingleton(returnInterface, type);

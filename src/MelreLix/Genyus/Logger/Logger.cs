@@ -154,7 +154,7 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.Genyus.Logger
             }
             catch (Exception)
             {
-                Console.WriteLine("Error saving logs with guru-bridge");
+                System.Console.WriteLine("Error saving logs with guru-bridge");
             }
         }
 

@@ -596,7 +596,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
         while (query.HasMoreResults)
         {
             var r = await query.ReadNextAsync();
-            idsExistentes.AddRange(r.Resource.Select(item => Guid.Parse(item.id)));
+            idsExistentes.AddRange(r.Resource.Select(item => Guid.Parse((string)item.id)));
         }
 
         return idsExistentes;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 
 namespace LORVELOR.Guru.Framework.Base.MelreLix.Genyus.Logger.Console
 {
-    public class WebConsoleLogger : ILogger
+    public class WebConsoleLogger : Microsoft.Extensions.Logging.ILogger
     {
         private readonly CloudProviders.MicrosoftAzure.SignalR.ISignalRServices _signalRConnector;
 

@@ -17,7 +17,7 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.Genyus.Logger.Console
             _signalRConnector = null;
         }
 
-        public ILogger CreateLogger(string categoryName)
+        public Microsoft.Extensions.Logging.ILogger CreateLogger(string categoryName)
         {
             // Every category shares the same connector.
             return new WebConsoleLogger(_signalRConnector);

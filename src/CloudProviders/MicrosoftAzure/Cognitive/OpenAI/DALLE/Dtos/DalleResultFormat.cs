@@ -1,0 +1,7 @@
+namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Cognitive.OpenAI.DALLE.Dtos;
+
+public enum DalleResultFormat
+{
+    Url,
+    Base64File
+}
