@@ -171,9 +171,9 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blo
         public List<Uri> GetFilesDirectoryUris(string container, string directory)
         {
             var files = GetFilesDirectory(container, directory);
-            // Each address comes from the copy source property, which is null for blobs that were
-            // not copied.
-            return files.Select( file => file.Properties.CopySource ).ToList();
+            // Each address is the blob's own, built from the container client.
+            var blobContainer = _blobClient.GetBlobContainerClient(container);
+            return files.Select( file => blobContainer.GetBlobClient(file.Name).Uri ).ToList();
         }
 
         public long GetSize(string container)

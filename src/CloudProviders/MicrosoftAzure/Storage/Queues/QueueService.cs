@@ -40,9 +40,8 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Que
                 _queueClients.Add(queueClient);
             }
 
-            // The timeout-to-live is only used when a visibility timeout is also given; a ttl
-            // passed alone is ignored.
-            if (visibilityTimeout == null)
+            // A ttl passed alone is sent with no visibility delay.
+            if (visibilityTimeout == null && ttl == null)
             {
                 queueClient.SendMessage(EncodeToBase64(messageStr));
             }
@@ -52,7 +51,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Que
             }
             else
             {
-                queueClient.SendMessage(EncodeToBase64(messageStr), visibilityTimeout.Value, ttl.Value);
+                queueClient.SendMessage(EncodeToBase64(messageStr), visibilityTimeout ?? TimeSpan.Zero, ttl.Value);
             }
         }
 

@@ -17,7 +17,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             }
 
             _tableClient = new TableClient(configuration[connectionStringConfig], tableName);
-            _ = _tableClient.CreateIfNotExistsAsync();
+            _tableClient.CreateIfNotExists();
         }
 
         public async Task Insert(T entity)
@@ -88,8 +88,9 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
 
         public async Task<Page<T1>> GetRangeRows<T1>(List<string> partitionKey, int pageSize, string continuationToken, IEnumerable<string>? select = default) where T1 : class, ITableEntity, new()
         {
-            // Contains over the list becomes a filter with one equality test per key.
-            await using var enumerator = _tableClient.QueryAsync<T1>(x => partitionKey.Contains(x.PartitionKey), pageSize, select).AsPages(continuationToken).GetAsyncEnumerator();
+            // The list becomes a filter with one equality test per key.
+            var filter = string.Join(" or ", partitionKey.Select(key => TableClient.CreateQueryFilter($"PartitionKey eq {key}")));
+            await using var enumerator = _tableClient.QueryAsync<T1>(filter, pageSize, select).AsPages(continuationToken).GetAsyncEnumerator();
             await enumerator.MoveNextAsync();
             return enumerator.Current;
         }
@@ -109,7 +110,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertMerge, entity)).ToList();
-                _ = _tableClient.SubmitTransactionAsync(batch);
+                _tableClient.SubmitTransaction(batch);
             })).ToArray());
         }
 
@@ -119,7 +120,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();
-                _ = _tableClient.SubmitTransactionAsync(batch);
+                _tableClient.SubmitTransaction(batch);
             })).ToArray());
         }
 

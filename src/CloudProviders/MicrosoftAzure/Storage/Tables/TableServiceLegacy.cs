@@ -34,7 +34,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             // The connection string is read from configuration under the given key. The default
             // key is "Storage:Default".
             _tableClient = new TableClient(configuration[connectionStringConfig], tableName);
-            _tableClient.CreateIfNotExistsAsync();
+            _tableClient.CreateIfNotExists();
         }
 
         /// <summary>
@@ -151,9 +151,10 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         /// <param name="continuationToken">a header to fetch the next Page</param>
         public async Task<Page<T2>> GetRangeRows<T2>(List<string> partitionKey, int pageSize, string continuationToken, IEnumerable<string> select = null) where T2 : class, ITableEntity, new()
         {
-            // The list is captured by the query expression, so its contents at the time the query
-            // is built decide which partitions are matched.
-            AsyncPageable<T2> queryResults = _tableClient.QueryAsync<T2>(x => partitionKey.Contains(x.PartitionKey), pageSize, select);
+            // The list becomes a filter with one equality test per key, so its contents at the time
+            // the query is built decide which partitions are matched.
+            string filter = string.Join(" or ", partitionKey.Select(key => TableClient.CreateQueryFilter($"PartitionKey eq {key}")));
+            AsyncPageable<T2> queryResults = _tableClient.QueryAsync<T2>(filter, pageSize, select);
             IAsyncEnumerable<Page<T2>> pageResults = queryResults.AsPages(continuationToken);
             await using IAsyncEnumerator<Page<T2>> enumerator = pageResults.GetAsyncEnumerator();
             await enumerator.MoveNextAsync();
@@ -190,7 +191,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
                         // and at most one hundred actions. This is why chunks are capped at one
                         // hundred.
                         List<TableTransactionAction> transactions = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertMerge, entity)).ToList();
-                        _tableClient.SubmitTransactionAsync(transactions);
+                        _tableClient.SubmitTransaction(transactions);
                     })
                 ).ToArray());
         }
@@ -205,7 +206,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
                     Task.Factory.StartNew(() =>
                     {
                         List<TableTransactionAction> transactions = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();
-                        _tableClient.SubmitTransactionAsync(transactions);
+                        _tableClient.SubmitTransaction(transactions);
                     })
                 ).ToArray());
         }
