@@ -61,8 +61,8 @@ namespace Azure.AI.OpenAI
     public class CompletionsOptions
     {
         public string DeploymentName { get; set; }
-        public IList<string> Prompts { get; } = new List<string>();
-        public IList<string> StopSequences { get; } = new List<string>();
+        public IList<string> Prompts { get; set; } = new List<string>();
+        public IList<string> StopSequences { get; set; } = new List<string>();
         public float? Temperature { get; set; }
         public int? MaxTokens { get; set; }
         public float? NucleusSamplingFactor { get; set; }
@@ -73,8 +73,8 @@ namespace Azure.AI.OpenAI
         internal JsonObject ToJson(bool stream)
         {
             var json = Sampling.ToJson(stream, MaxTokens, Temperature, NucleusSamplingFactor, FrequencyPenalty, PresencePenalty, ChoicesPerPrompt);
-            json["prompt"] = new JsonArray(Prompts.Select(p => (JsonNode)p).ToArray());
-            if (StopSequences.Any())
+            json["prompt"] = new JsonArray((Prompts ?? []).Select(p => (JsonNode)p).ToArray());
+            if (StopSequences?.Any() == true)
             {
                 json["stop"] = new JsonArray(StopSequences.Select(s => (JsonNode)s).ToArray());
             }

@@ -15,6 +15,12 @@ public static class StandIns
     public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N")[..12];
 
     /// <summary>
+    /// The stand-ins' configuration with one key set otherwise.
+    /// </summary>
+    public static IConfiguration With(string key, string value) =>
+        new ConfigurationBuilder().AddConfiguration(Configuration).AddInMemoryCollection([new(key, value)]).Build();
+
+    /// <summary>
     /// A client of the stand-in SignalR hub that hands on the console messages holding the marker.
     /// </summary>
     public static async Task<(HubConnection, ChannelReader<string>)> ListenToConsole(string marker)

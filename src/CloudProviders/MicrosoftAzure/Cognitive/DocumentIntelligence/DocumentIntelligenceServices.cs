@@ -34,9 +34,8 @@ public class DocumentIntelligenceServices : IDocumentIntelligenceServices
             {
                 foreach (var selectionMark in page.SelectionMarks)
                 {
-                    // The printed value is true when the mark is unselected, so "True" means
-                    // unchecked.
-                    resultForReturn[page.PageNumber] += $"\n(Selection Mark): {selectionMark.State == DocumentSelectionMarkState.Unselected}";
+                    // The printed value is true when the mark is selected.
+                    resultForReturn[page.PageNumber] += $"\n(Selection Mark): {selectionMark.State == DocumentSelectionMarkState.Selected}";
                 }
             }
 

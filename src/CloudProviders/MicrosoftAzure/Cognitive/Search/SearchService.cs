@@ -75,12 +75,12 @@ public class SearchService<T> : ISearchService<T> where T : SearchBase
         // of another type, including nullable ones, is left out of the index.
         var properties = typeof(T).GetProperties();
         List<SearchField> searchFields = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(string))
+            .Where((PropertyInfo property) => property.PropertyType == typeof(string) && property.Name != nameof(SearchBase.id))
             .Select((PropertyInfo property) => property.Name)
             .ToList()
             .Select((prop) => new SearchField(prop, SearchFieldDataType.String))
             .ToList();
-        SimpleField key = new("Id", SearchFieldDataType.String) { IsKey = true };
+        SimpleField key = new(nameof(SearchBase.id), SearchFieldDataType.String) { IsKey = true };
         
         List<string> intNames = properties
             .Where((PropertyInfo property) => property.PropertyType == typeof(int))
@@ -115,8 +115,8 @@ public class SearchService<T> : ISearchService<T> where T : SearchBase
             .Select((prop) => new SearchField(prop, SearchFieldDataType.DateTimeOffset))
             .ToList());
         
-        // The key field is always named "Id", whatever properties T declares. A string property
-        // named "Id" would already be in the list as a plain field, giving the same name twice.
+        // The key field is SearchBase's id, which every document carries; it is left out of the
+        // plain string fields above so that it is not named twice.
         searchFields.Add(key);
         
         SearchIndex searchIndex = new(_indexName, searchFields);

@@ -20,9 +20,10 @@ public class OpenAiGPTService : IOpenAiGPTService
     //https://learn.microsoft.com/en-us/dotnet/api/overview/azure/azureaiopenai-readme
     public async Task<StreamingResponse<Completions>> StreamCompletions(CompletionRequest request, CancellationToken cancellationToken = default)
     {
-        // Prompts and StopSequences of the request are not copied into these options.
         var completionsOptions = new CompletionsOptions()
         {
+            Prompts = request.Prompts,
+            StopSequences = request.StopSequences,
             Temperature = request.Temperature,
             MaxTokens = request.MaxTokens,
             NucleusSamplingFactor = request.NucleusSamplingFactor,
