@@ -523,7 +523,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
                     .Skip(skip).Take(take.Value)
                     .ToString();
             }
-            else if (order == OrderType.Desc && orderPredicate != null)
+            else if ((order == OrderType.Desc || order == OrderType.Unordered) && orderPredicate != null)
             {
                 queryString = queryable.Where(wherePredicate)
                     .OrderByDescending(orderPredicate)
@@ -533,8 +533,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
             else if (order == OrderType.FromString)
             {
                 // FromString adds no LINQ ordering; ordering comes from the ORDER BY text inserted
-                // below. Any other order value with take given leaves queryString empty, and
-                // deserialising it then fails.
+                // below. Unordered orders descending above, as it does without take.
                 queryString = queryable.Where(wherePredicate)
                     .Skip(skip).Take(take.Value)
                     .ToString();

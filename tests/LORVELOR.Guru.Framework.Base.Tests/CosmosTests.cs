@@ -1,0 +1,97 @@
+using System.Net;
+using LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.CosmosDB;
+using LORVELOR.Guru.Framework.Base.Utils;
+using Microsoft.Azure.Cosmos;
+
+namespace LORVELOR.Guru.Framework.Base.Tests;
+
+public class Customer : CosmosDbBase
+{
+    public string Name { get; set; }
+    public int Age { get; set; }
+}
+
+public class CosmosTests
+{
+    private static readonly ICosmosDbService<Customer> Cosmos = new CosmosDbService<Customer>(StandIns.Configuration);
+
+    private static async Task<List<Customer>> Seed(params int[] ages)
+    {
+        var partition = StandIns.Unique("p");
+        var customers = new List<Customer>();
+        foreach (var age in ages)
+        {
+            customers.Add((await Cosmos.CreateItemAsync(new Customer { Id = Guid.NewGuid(), PartitionKey = partition, Name = $"N{age}", Age = age })).Resource);
+        }
+        return customers;
+    }
+
+    [Fact]
+    public async Task Cosmos_CreateUpsertReadAndDelete()
+    {
+        var customer = (await Seed(30)).Single();
+        Assert.NotNull(customer._etag);
+        Assert.Equal(HttpStatusCode.Conflict, (await Assert.ThrowsAsync<CosmosException>(() => Cosmos.CreateItemAsync(customer))).StatusCode);
+
+        customer.Age = 31;
+        var updated = await Cosmos.UpsertItemAsync(customer);
+        Assert.Equal(31, updated.Age);
+        Assert.Equal(HttpStatusCode.PreconditionFailed, (await Assert.ThrowsAsync<CosmosException>(() => Cosmos.UpsertItemAsync(customer))).StatusCode);
+
+        Assert.Equal(31, (await Cosmos.GetItemAsync(customer.Id, customer.PartitionKey)).Age);
+        Assert.Equal("N30", (await Cosmos.GetItemAsyncResult(customer.Id, customer.PartitionKey)).Resource.Name);
+        Assert.Null(await Cosmos.GetItemAsync(Guid.NewGuid(), customer.PartitionKey));
+        Assert.Null(await Cosmos.GetItemAsyncResult(Guid.NewGuid(), customer.PartitionKey));
+        var partial = Assert.Single(await Cosmos.GetItemAsyncResult<Dictionary<string, object>>(customer.Id, customer.PartitionKey, ["Name", "Age"]));
+        Assert.Equal(new[] { "Age", "Name" }, partial.Keys.Order());
+
+        await Cosmos.DeleteItemAsync(customer.Id, customer.PartitionKey);
+        Assert.Null(await Cosmos.GetItemAsync(customer.Id, customer.PartitionKey));
+    }
+
+    [Fact]
+    public async Task Cosmos_QueriesCountsAndPages()
+    {
+        var seeded = await Seed(20, 40, 60, 80);
+        var partition = seeded[0].PartitionKey;
+
+        var many = await Cosmos.GetItemsAsync([(seeded[0].Id.ToString(), new PartitionKey(partition)), (seeded[2].Id.ToString(), new PartitionKey(partition)), (Guid.NewGuid().ToString(), new PartitionKey(partition))]);
+        Assert.Equal(new[] { 20, 60 }, many.Items.Select(c => c.Age).Order());
+        Assert.Equal(40, (await Cosmos.FirstOrDefaultAsync(c => c.PartitionKey == partition && c.Name == "N40")).Age);
+        Assert.Null(await Cosmos.FirstOrDefaultAsync(c => c.PartitionKey == partition && c.Age > 100));
+        Assert.Equal(3, (await Cosmos.GetItemsAsync(c => c.PartitionKey == partition && c.Age > 30)).Count);
+        Assert.Equal(2, await Cosmos.CountItemsAsync(c => c.PartitionKey == partition && c.Age < 50));
+        Assert.Superset(seeded.Select(c => c.Id).ToHashSet(), (await Cosmos.GetItemsAsync()).Select(c => c.Id).ToHashSet());
+
+        var newestFirst = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, new QueryRequestOptions());
+        Assert.Equal(4, newestFirst.Count);
+        var byName = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, null, null, OrderType.FromString, orderQuery: "Name desc");
+        Assert.Equal(new[] { 80, 60, 40, 20 }, byName.Items.Select(c => c.Age));
+
+        var first = await Cosmos.QueryItemsAsync(c => c.PartitionKey == partition, maxItemCount: 3);
+        var rest = await Cosmos.QueryItemsAsync(c => c.PartitionKey == partition, first.ContinuationToken, 3);
+        Assert.Equal((3, 1), (first.Count, rest.Count));
+        Assert.Equal(seeded.Select(c => c.Id).Order(), first.Items.Concat(rest.Items).Select(c => c.Id).Order());
+
+        Assert.Equal(2, (await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 2, 1)).Count);
+        var page = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 2, 1, OrderType.FromString, orderQuery: "Age asc");
+        Assert.Equal(new[] { 40, 60 }, page.Items.Select(c => c.Age));
+        var ascending = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 3, 0, OrderType.Asc, c => c.Age);
+        Assert.Equal(new[] { 20, 40, 60 }, ascending.Items.Select(c => c.Age));
+    }
+
+    [Fact]
+    public async Task Cosmos_OnlyGetExistIdsByPrefixPartition()
+    {
+        var stored = new List<Guid>();
+        foreach (var _ in Enumerable.Range(0, 3))
+        {
+            var id = Guid.NewGuid();
+            await Cosmos.CreateItemAsync(new Customer { Id = id, PartitionKey = id.ToString()[..4], Name = "prefix" });
+            stored.Add(id);
+        }
+
+        var existing = await Cosmos.OnlyGetExistIds([.. stored, Guid.NewGuid(), Guid.NewGuid()]);
+        Assert.Equal(stored.Order(), existing.Order());
+    }
+}
