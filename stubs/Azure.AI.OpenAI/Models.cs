@@ -26,11 +26,6 @@ namespace Azure.AI.OpenAI
         public ChatRequestUserMessage(string content) : base("user", content) { }
     }
 
-    public class ChatRequestAssistantMessage : ChatRequestMessage
-    {
-        public ChatRequestAssistantMessage(string content) : base("assistant", content) { }
-    }
-
     public class ChatCompletionsOptions
     {
         public ChatCompletionsOptions() { }
@@ -111,31 +106,24 @@ namespace Azure.AI.OpenAI
 
     public class ChatResponseMessage
     {
-        public string Role { get; init; }
         public string Content { get; init; }
     }
 
     public class ChatChoice
     {
-        public int Index { get; init; }
         public ChatResponseMessage Message { get; init; }
-        public string FinishReason { get; init; }
     }
 
     public class ChatCompletions
     {
         internal ChatCompletions(JsonNode json)
         {
-            Id = (string)json["id"];
             Choices = json["choices"]!.AsArray().Select(c => new ChatChoice
             {
-                Index = (int)c!["index"]!,
-                FinishReason = (string)c["finish_reason"],
-                Message = new ChatResponseMessage { Role = (string)c["message"]!["role"], Content = (string)c["message"]!["content"] }
+                Message = new ChatResponseMessage { Content = (string)c!["message"]!["content"] }
             }).ToList();
         }
 
-        public string Id { get; }
         public IReadOnlyList<ChatChoice> Choices { get; }
     }
 
@@ -143,43 +131,34 @@ namespace Azure.AI.OpenAI
     {
         internal StreamingChatCompletionsUpdate(JsonNode choice)
         {
-            ChoiceIndex = (int?)choice["index"];
             ContentUpdate = (string)choice["delta"]?["content"];
-            FinishReason = (string)choice["finish_reason"];
         }
 
-        public int? ChoiceIndex { get; }
         public string ContentUpdate { get; }
-        public string FinishReason { get; }
     }
 
     public class Choice
     {
         public int Index { get; init; }
         public string Text { get; init; }
-        public string FinishReason { get; init; }
     }
 
     public class Completions
     {
         internal Completions(JsonNode json)
         {
-            Id = (string)json["id"];
             Choices = json["choices"]!.AsArray().Select(c => new Choice
             {
                 Index = (int)c!["index"]!,
-                Text = (string)c["text"],
-                FinishReason = (string)c["finish_reason"]
+                Text = (string)c["text"]
             }).ToList();
         }
 
-        public string Id { get; }
         public IReadOnlyList<Choice> Choices { get; }
     }
 
     public class EmbeddingItem
     {
-        public int Index { get; init; }
         public ReadOnlyMemory<float> Embedding { get; init; }
     }
 
@@ -189,8 +168,7 @@ namespace Azure.AI.OpenAI
         {
             Data = json["data"]!.AsArray().Select(d => new EmbeddingItem
             {
-                Index = (int)d!["index"]!,
-                Embedding = d["embedding"]!.AsArray().Select(v => (float)v!).ToArray()
+                Embedding = d!["embedding"]!.AsArray().Select(v => (float)v!).ToArray()
             }).ToList();
         }
 

@@ -10,21 +10,20 @@ using Azure.Core.Pipeline;
 
 namespace Azure.AI.OpenAI
 {
-    public class OpenAIClientOptions : ClientOptions
+    internal class OpenAIClientOptions : ClientOptions
     {
-        public string ApiVersion { get; set; } = "2024-02-01";
     }
 
     public class OpenAIClient
     {
+        private const string ApiVersion = "2024-02-01";
         private readonly Uri _endpoint;
         private readonly HttpPipeline _pipeline;
-        private readonly OpenAIClientOptions _options = new();
 
         public OpenAIClient(Uri endpoint, AzureKeyCredential keyCredential)
         {
             _endpoint = endpoint;
-            _pipeline = HttpPipelineBuilder.Build(_options, new ApiKeyPolicy(keyCredential));
+            _pipeline = HttpPipelineBuilder.Build(new OpenAIClientOptions(), new ApiKeyPolicy(keyCredential));
         }
 
         public async Task<Response<ChatCompletions>> GetChatCompletionsAsync(ChatCompletionsOptions options, CancellationToken cancellationToken = default)
@@ -63,7 +62,7 @@ namespace Azure.AI.OpenAI
             var message = _pipeline.CreateMessage();
             message.BufferResponse = buffer;
             message.Request.Method = RequestMethod.Post;
-            message.Request.Uri.Reset(new Uri(_endpoint, $"openai/deployments/{Uri.EscapeDataString(deployment)}/{operation}?api-version={_options.ApiVersion}"));
+            message.Request.Uri.Reset(new Uri(_endpoint, $"openai/deployments/{Uri.EscapeDataString(deployment)}/{operation}?api-version={ApiVersion}"));
             message.Request.Headers.Add("Content-Type", "application/json");
             message.Request.Content = RequestContent.Create(BinaryData.FromString(body.ToJsonString()));
             await _pipeline.SendAsync(message, cancellationToken);
@@ -97,8 +96,6 @@ namespace Azure.AI.OpenAI
             _response = response;
             _read = read;
         }
-
-        public Response GetRawResponse() => _response;
 
         public async IAsyncEnumerator<T> GetAsyncEnumerator(CancellationToken cancellationToken = default)
         {

@@ -13,9 +13,11 @@ public static class DocumentIntelligence
 
     public static void Map(WebApplication app)
     {
-        app.MapPost("/formrecognizer/documentModels/{model}:analyze", async (HttpContext context, string model) =>
+        var models = app.MapGroup("/formrecognizer/documentModels").AddEndpointFilter(async (context, next) =>
+            Keys.Header(context.HttpContext, "Ocp-Apim-Subscription-Key", "AzureDocumentIntelligenceKey") ? await next(context) : Results.Unauthorized());
+
+        models.MapPost("/{model}:analyze", async (HttpContext context, string model) =>
         {
-            if (!Keys.Header(context, "Ocp-Apim-Subscription-Key", "AzureDocumentIntelligenceKey")) return Results.Unauthorized();
             using var reader = new StreamReader(context.Request.Body, Encoding.UTF8);
             var content = await reader.ReadToEndAsync();
             var id = Guid.NewGuid();
@@ -24,11 +26,8 @@ public static class DocumentIntelligence
                 $"https://{context.Request.Host}/formrecognizer/documentModels/{model}/analyzeResults/{id}?api-version={context.Request.Query["api-version"]}";
             return Results.StatusCode(202);
         });
-        app.MapGet("/formrecognizer/documentModels/{model}/analyzeResults/{id:guid}", (HttpContext context, Guid id) =>
-        {
-            if (!Keys.Header(context, "Ocp-Apim-Subscription-Key", "AzureDocumentIntelligenceKey")) return Results.Unauthorized();
-            return Analyses.TryGetValue(id, out var result) ? Results.Json(result) : Results.NotFound();
-        });
+        models.MapGet("/{model}/analyzeResults/{id:guid}", (Guid id) =>
+            Analyses.TryGetValue(id, out var result) ? Results.Json(result) : Results.NotFound());
     }
 
     private static object Analyze(string model, string content, string apiVersion)
