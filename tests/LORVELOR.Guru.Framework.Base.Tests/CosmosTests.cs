@@ -21,6 +21,8 @@ public class CosmosTests
         var customers = new List<Customer>();
         foreach (var age in ages)
         {
+            // _ts has a resolution of one second: each item gets its own.
+            if (customers.Count > 0) await Task.Delay(1100);
             customers.Add((await Cosmos.CreateItemAsync(new Customer { Id = Guid.NewGuid(), PartitionKey = partition, Name = $"N{age}", Age = age })).Resource);
         }
         return customers;
@@ -52,11 +54,11 @@ public class CosmosTests
     [Fact]
     public async Task Cosmos_QueriesCountsAndPages()
     {
-        var seeded = await Seed(20, 40, 60, 80);
+        var seeded = await Seed(40, 20, 80, 60);
         var partition = seeded[0].PartitionKey;
 
         var many = await Cosmos.GetItemsAsync([(seeded[0].Id.ToString(), new PartitionKey(partition)), (seeded[2].Id.ToString(), new PartitionKey(partition)), (Guid.NewGuid().ToString(), new PartitionKey(partition))]);
-        Assert.Equal(new[] { 20, 60 }, many.Items.Select(c => c.Age).Order());
+        Assert.Equal(new[] { 40, 80 }, many.Items.Select(c => c.Age).Order());
         Assert.Equal(40, (await Cosmos.FirstOrDefaultAsync(c => c.PartitionKey == partition && c.Name == "N40")).Age);
         Assert.Null(await Cosmos.FirstOrDefaultAsync(c => c.PartitionKey == partition && c.Age > 100));
         Assert.Equal(3, (await Cosmos.GetItemsAsync(c => c.PartitionKey == partition && c.Age > 30)).Count);
@@ -64,7 +66,9 @@ public class CosmosTests
         Assert.Superset(seeded.Select(c => c.Id).ToHashSet(), (await Cosmos.GetItemsAsync()).Select(c => c.Id).ToHashSet());
 
         var newestFirst = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, new QueryRequestOptions());
-        Assert.Equal(4, newestFirst.Count);
+        Assert.Equal(new[] { 60, 80, 20, 40 }, newestFirst.Items.Select(c => c.Age));
+        var byAgeDesc = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, null, null, OrderType.Desc, c => c.Age);
+        Assert.Equal(new[] { 80, 60, 40, 20 }, byAgeDesc.Items.Select(c => c.Age));
         var byName = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, null, null, OrderType.FromString, orderQuery: "Name desc");
         Assert.Equal(new[] { 80, 60, 40, 20 }, byName.Items.Select(c => c.Age));
 

@@ -241,9 +241,9 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
     {
         IOrderedQueryable<T> queryable = _container.GetItemLinqQueryable<T>();
 
-        // When no textual sort is given, or the order is Unordered, any caller orderPredicate is
-        // replaced by ordering on _ts, so results are always ordered by the server timestamp.
-        if (string.IsNullOrEmpty(orderQuery) || order == OrderType.Unordered)
+        // When the caller gives no orderPredicate, and no textual sort or the order is Unordered,
+        // results are ordered by the server timestamp _ts.
+        if (orderPredicate == null && (string.IsNullOrEmpty(orderQuery) || order == OrderType.Unordered))
         {
             var dyn = Expression.Parameter(typeof(T), "x");
             orderPredicate = Expression.Lambda<Func<T, Object>>(
@@ -398,7 +398,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
         string queryString = "";
 
 
-        if (string.IsNullOrEmpty(orderQuery) || order == OrderType.Unordered)
+        if (orderPredicate == null && (string.IsNullOrEmpty(orderQuery) || order == OrderType.Unordered))
         {
             var dyn = Expression.Parameter(typeof(T), "x");
             orderPredicate = Expression.Lambda<Func<T, Object>>(
