@@ -1,7 +1,8 @@
 // Front for cosmosdb-server, the Cosmos DB emulator that stubs/run starts on 127.0.0.1:18081. It hands every
 // request on unchanged except what cosmosdb-server cannot do: bulk batch requests (binary HybridRow, see
 // CosmosBatch.cs) are performed as ordinary REST calls, queries ending in OFFSET n LIMIT m are asked without
-// the clause and cut here, and the account document points the SDK back at this front.
+// the clause and cut here, the account document points the SDK back at this front, and the addresses of a
+// partition are those of the replica stand-in (CosmosReplica.cs).
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
@@ -24,6 +25,11 @@ public static class CosmosFront
         if (context.Request.Headers["x-ms-cosmos-is-batch-request"] == "True")
         {
             await Batch(context, await CosmosBatch.Read(body));
+            return;
+        }
+        if (context.Request.Path.Value!.EndsWith("/addresses/") && context.Request.Query.ContainsKey("$resolveFor"))
+        {
+            await Addresses(context);
             return;
         }
         var payload = body.ToArray();
@@ -54,6 +60,20 @@ public static class CosmosFront
             context.Response.Headers.Remove("x-ms-continuation");
         }
         if (answer.Length > 0 && context.Response.StatusCode is not (204 or 304)) await context.Response.Body.WriteAsync(answer);
+    }
+
+    // A Direct-mode client asks where the replicas of a partition are: one primary, the RNTBD stand-in.
+    private static async Task Addresses(HttpContext context)
+    {
+        var address = new JsonObject
+        {
+            ["isPrimary"] = true,
+            ["protocol"] = "rntbd",
+            ["physcialUri"] = $"rntbd://127.0.0.1:{CosmosReplica.Port}/apps/a/services/s/partitions/p/replicas/1p/",
+            ["partitionIndex"] = "0",
+            ["partitionKeyRangeId"] = context.Request.Query["$partitionKeyRangeIds"].ToString()
+        };
+        await context.Response.WriteAsJsonAsync(new JsonObject { ["_rid"] = "", ["Addresss"] = new JsonArray(address), ["_count"] = 1 });
     }
 
     // cosmosdb-server's parser rejects OFFSET n LIMIT m: the clause is taken off the query and applied here.

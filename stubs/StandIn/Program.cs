@@ -1,9 +1,11 @@
 // The stand-in host: one ASP.NET Core app serving local stand-ins for the cloud services the library talks
 // to (each file here says which). HTTPS on 127.0.0.1:5443, which also answers HTTP CONNECT, so that with
 // HTTPS_PROXY pointing at it the hosts the library names in full (dev.azure.com, *.vault.azure.net,
-// login.microsoftonline.com) reach it; the Cosmos DB front listens on 127.0.0.1:18082. Started by stubs/run.
+// login.microsoftonline.com) reach it; the Cosmos DB front listens on 127.0.0.1:18082 and its replica (RNTBD over
+// TLS) on 127.0.0.1:18083. Started by stubs/run.
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.AspNetCore.Connections;
 using StandIn;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -19,6 +21,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
         listen.UseHttps(certificate);
     });
     kestrel.Listen(IPAddress.Loopback, CosmosFront.Port);
+    kestrel.Listen(IPAddress.Loopback, CosmosReplica.Port, listen => listen.UseHttps(certificate).UseConnectionHandler<CosmosReplica>());
 });
 
 var app = builder.Build();

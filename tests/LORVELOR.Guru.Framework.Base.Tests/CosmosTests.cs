@@ -85,6 +85,21 @@ public class CosmosTests
     }
 
     [Fact]
+    public async Task Cosmos_ConnectorQueriesInDirectMode()
+    {
+        var seeded = await Seed(50, 70);
+        var configuration = StandIns.Configuration;
+        var connector = new CosmosDbConnector<Customer>($"AccountEndpoint={configuration["CosmosDb:AccountEndpoint"]};AccountKey={configuration["CosmosDb:AccountKey"]};",
+            configuration["CosmosDb:DatabaseId"], "Customers");
+        var inPartition = $"SELECT * FROM c WHERE c.pk = '{seeded[0].PartitionKey}'";
+
+        var both = Assert.IsType<List<Customer>>(await connector.ExecuteCosmosQuery(inPartition));
+        Assert.Equal(seeded.Select(c => c.Id).Order(), both.Select(c => c.Id).Order());
+        var one = Assert.IsType<Customer>(await connector.ExecuteCosmosQuery(inPartition + " AND c.Age > 60"));
+        Assert.Equal(seeded[1].Id, one.Id);
+    }
+
+    [Fact]
     public async Task Cosmos_OnlyGetExistIdsByPrefixPartition()
     {
         var stored = new List<Guid>();
