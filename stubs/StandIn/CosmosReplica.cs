@@ -13,7 +13,8 @@ public class CosmosReplica : ConnectionHandler
 
     private static readonly HttpClient Client = new(new SocketsHttpHandler { UseProxy = false });
 
-    // Value sizes of the token types 0 to 14; the strings and bytes (7 to 12) have a length prefix instead.
+    // Value sizes of the token types 0 to 14; the strings and bytes (7 to 12) have a length prefix instead, whose
+    // size is given negated.
     private static readonly int[] Sizes = [1, 2, 4, 4, 8, 8, 16, -1, -2, -4, -1, -2, -4, 4, 8];
 
     public override async Task OnConnectedAsync(ConnectionContext connection)
