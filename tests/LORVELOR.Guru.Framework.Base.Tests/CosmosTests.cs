@@ -49,6 +49,8 @@ public class CosmosTests
 
         await Cosmos.DeleteItemAsync(customer.Id, customer.PartitionKey);
         Assert.Null(await Cosmos.GetItemAsync(customer.Id, customer.PartitionKey));
+        var inNewDatabase = new CosmosDbService<Customer>(StandIns.With("CosmosDb:DatabaseId", StandIns.Unique("db")));
+        Assert.Equal("N30", (await inNewDatabase.CreateItemAsync(customer)).Resource.Name);
     }
 
     [Fact]
@@ -80,6 +82,8 @@ public class CosmosTests
         Assert.Equal(2, (await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 2, 1)).Count);
         var page = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 2, 1, OrderType.FromString, orderQuery: "Age asc");
         Assert.Equal(new[] { 40, 60 }, page.Items.Select(c => c.Age));
+        var byText = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 2, 1, OrderType.Asc, orderQuery: "Age asc");
+        Assert.Equal(new[] { 40, 60 }, byText.Items.Select(c => c.Age));
         var ascending = await Cosmos.GetItemsAsync(c => c.PartitionKey == partition, 3, 0, OrderType.Asc, c => c.Age);
         Assert.Equal(new[] { 20, 40, 60 }, ascending.Items.Select(c => c.Age));
     }
@@ -89,7 +93,7 @@ public class CosmosTests
     {
         var seeded = await Seed(50, 70);
         var configuration = StandIns.Configuration;
-        var connector = new CosmosDbConnector<Customer>($"AccountEndpoint={configuration["CosmosDb:AccountEndpoint"]};AccountKey={configuration["CosmosDb:AccountKey"]};",
+        using var connector = new CosmosDbConnector<Customer>($"AccountEndpoint={configuration["CosmosDb:AccountEndpoint"]};AccountKey={configuration["CosmosDb:AccountKey"]};",
             configuration["CosmosDb:DatabaseId"], "Customers");
         var inPartition = $"SELECT * FROM c WHERE c.pk = '{seeded[0].PartitionKey}'";
 

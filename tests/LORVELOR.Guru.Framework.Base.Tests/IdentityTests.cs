@@ -24,6 +24,10 @@ public class IdentityTests
         Assert.Equal(("Ana Lopez", "Ana", "Lopez", "ana.lopez@example.com"), (me.DisplayName, me.Name, me.LastName, me.Email));
         Assert.Null(await directory.GetAccessTokenFromCallbackCode("ana.lopez", clientSecretConfigName: "ClientId"));
         Assert.Null(await directory.GetMeUserData("not-a-token", Configuration["MeUrl"]));
+
+        var other = await directory.GetAccessTokenFromCallbackCode("luis.perez");
+        var names = await Task.WhenAll(Enumerable.Range(0, 200).Select(i => Task.Run(async () => (await directory.GetMeUserData(i % 2 == 0 ? token : other, Configuration["MeUrl"])).Name)));
+        Assert.Equal(Enumerable.Range(0, 200).Select(i => i % 2 == 0 ? "Ana" : "Luis"), names);
     }
 
     [Fact]
@@ -45,6 +49,8 @@ public class IdentityTests
         var again = await devops.CreateFile(file);
         Assert.False(again.Item1);
         Assert.Contains("already exists", again.Item2);
+        file.Branch = "missing";
+        Assert.Equal((false, "Check parameters, unable to connect."), (await devops.CreateFile(file)).ToValueTuple());
         file.AccessToken = "wrong";
         Assert.Equal((false, "Check parameters, unable to connect."), (await devops.CreateFile(file)).ToValueTuple());
     }

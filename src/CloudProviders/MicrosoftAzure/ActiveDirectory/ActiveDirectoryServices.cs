@@ -41,13 +41,14 @@ public class ActiveDirectoryServices: IActiveDirectoryServices
 
 
     /// <summary>
-    /// Sets the bearer header on the shared client, so calls made with different tokens at the same
-    /// time can overwrite each other's header.
+    /// Sets the bearer header on this request alone, so calls made with different tokens at the same
+    /// time do not share it.
     /// </summary>
     public async Task<UserDataResponse> GetMeUserData(string accessToken, string meUrl)
     {
-        _httpClient.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
-        var meResponse = await _httpClient.GetAsync(meUrl);
+        using var meRequest = new HttpRequestMessage(HttpMethod.Get, meUrl);
+        meRequest.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", accessToken);
+        var meResponse = await _httpClient.SendAsync(meRequest);
         var meBody = await meResponse.Content.ReadAsStringAsync();
         // The response status is not checked; a failure body yields an object with null fields.
         var meData = JsonConvert.DeserializeObject<UserDataResponse>(meBody);

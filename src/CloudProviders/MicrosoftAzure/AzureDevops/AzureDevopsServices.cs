@@ -40,7 +40,8 @@ public class AzureDevopsServices : IAzureDevopsServices
             var refContent = await refResponse.Content.ReadAsStringAsync();
             var refResult = JsonConvert.DeserializeObject<dynamic>(refContent);
             // The branch's current commit id is needed as oldObjectId so the push applies only if
-            // the branch has not moved; an empty ref list throws here.
+            // the branch has not moved; an empty ref list means the branch lookup failed.
+            if (refResult.value.Count == 0) return new Tuple<bool, string>(false, "Check parameters, unable to connect.");
             var objectId = refResult.value[0].objectId.Value;
 
             var createFileUrl = $"https://dev.azure.com/{newFileOptions.Organization}/{newFileOptions.Project}/_apis/{newFileOptions.RepoType}/repositories/{newFileOptions.Repository}/pushes?api-version=7.2-preview.3";

@@ -56,6 +56,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.KeyVault
             };
             // Every failure, including a missing private key or a vault error, is returned in the
             // result instead of thrown.
+            var collection = new X509Certificate2Collection();
             try
             {
                 if (string.IsNullOrEmpty(name))
@@ -63,9 +64,9 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.KeyVault
                     throw new Exception("Parameter name can't be null or empty");
                 }
                 
-                var collection = new X509Certificate2Collection();
-                // The content is read with an empty password.
-                collection.Import(content, string.Empty,X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                // The content is read with an empty password; its keys are not kept in any key
+                // store, and the certificates are disposed once the import is done.
+                collection.Import(content, string.Empty, X509KeyStorageFlags.Exportable);
 
                 // Only the first certificate with a private key is sent to the vault; the rest of
                 // the chain is dropped.
@@ -84,6 +85,13 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.KeyVault
             {
                 result.Success = false;
                 result.Error = e.Message;
+            }
+            finally
+            {
+                foreach (var certificate in collection)
+                {
+                    certificate.Dispose();
+                }
             }
 
             return result;

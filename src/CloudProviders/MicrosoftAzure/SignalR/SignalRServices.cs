@@ -30,10 +30,13 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.SignalR
         private void Connect()
         {
             // Only a disconnected connection is started; one that is connecting or reconnecting is
-            // left alone. Start blocks the calling thread.
-            if (_connection.State ==  HubConnectionState.Disconnected)
+            // left alone. Start blocks the calling thread, and concurrent callers wait for it.
+            lock (_connection)
             {
-                _connection.StartAsync().GetAwaiter().GetResult();
+                if (_connection.State ==  HubConnectionState.Disconnected)
+                {
+                    _connection.StartAsync().GetAwaiter().GetResult();
+                }
             }
         }
 

@@ -6,17 +6,23 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.DataBases.C
 {
 
     /// <summary>
-    /// Runs queries against one container, reading results as T.
+    /// Runs queries against one container, reading results as T. Disposing it releases its client.
     /// </summary>
-    public class CosmosDbConnector<T>
+    public class CosmosDbConnector<T> : IDisposable
     {
+        private readonly CosmosClient _client;
         private readonly Container _container;
 
         public CosmosDbConnector(string connectionString, string databaseName, string containerName)
         {
-            var client = new CosmosClient(connectionString);
+            _client = new CosmosClient(connectionString);
 
-            _container = client.GetContainer(databaseName, containerName);
+            _container = _client.GetContainer(databaseName, containerName);
+        }
+
+        public void Dispose()
+        {
+            _client.Dispose();
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
     {
         // Every container is partitioned on /pk; entities must expose their partition key under
         // that property.
-        await _client.GetDatabase(databaseId).CreateContainerIfNotExistsAsync(containerId, "/pk");
+        await (await _client.CreateDatabaseIfNotExistsAsync(databaseId)).Database.CreateContainerIfNotExistsAsync(containerId, "/pk");
     }
 
     public async Task<ItemResponse<T>> CreateItemAsync(T item)
@@ -172,13 +172,18 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
 
     public async Task<T> FirstOrDefaultAsync(Expression<Func<T, bool>> predicate)
     {
-        // Take(1) limits the server result, but a single page can still come back empty, in which
-        // case null is returned.
+        // Take(1) limits the server result, but a page can still come back empty while a later one
+        // holds the item, so pages are read until one has it; null when none does.
         var query = _container.GetItemLinqQueryable<T>().Where(predicate).Take(1).ToFeedIterator();
 
-        var results = await query.ReadNextAsync();
+        T result = default;
+        while (result == null && query.HasMoreResults)
+        {
+            var results = await query.ReadNextAsync();
+            result = results.FirstOrDefault();
+        }
 
-        return results.FirstOrDefault();
+        return result;
     }
 
     public async Task<List<T>> GetItemsAsync(Expression<Func<T, bool>> predicate)
@@ -530,10 +535,11 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
                     .Skip(skip).Take(take.Value)
                     .ToString();
             }
-            else if (order == OrderType.FromString)
+            else
             {
-                // FromString adds no LINQ ordering; ordering comes from the ORDER BY text inserted
-                // below. Unordered orders descending above, as it does without take.
+                // FromString, or a textual sort without an order predicate, adds no LINQ ordering;
+                // ordering comes from the ORDER BY text inserted below. Unordered orders descending
+                // above, as it does without take.
                 queryString = queryable.Where(wherePredicate)
                     .Skip(skip).Take(take.Value)
                     .ToString();

@@ -104,9 +104,9 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
 
         public void InsertOrMergeBatch(IEnumerable<T> entities)
         {
-            // Each batch of up to 100 entities is built on its own task, and the call blocks until
-            // all of those tasks have finished.
-            Task.WaitAll(SplitBatchList(entities).Select(list => Task.Factory.StartNew(() =>
+            // Each batch of up to 100 entities sharing a partition key is built on its own task, and
+            // the call blocks until all of those tasks have finished.
+            Task.WaitAll(entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list => Task.Factory.StartNew(() =>
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertMerge, entity)).ToList();
@@ -116,7 +116,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
 
         public void InsertOrReplaceBatch(IEnumerable<T> entities)
         {
-            Task.WaitAll(SplitBatchList(entities).Select(list => Task.Factory.StartNew(() =>
+            Task.WaitAll(entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list => Task.Factory.StartNew(() =>
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();

@@ -184,12 +184,12 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         {
             // Each chunk runs as its own task, and the call blocks until every task has finished.
             Task.WaitAll(
-                SplitBatchList(entities).Select(list =>
+                entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list =>
                     Task.Factory.StartNew(() =>
                     {
                         // A table transaction can only hold entities that share one partition key,
-                        // and at most one hundred actions. This is why chunks are capped at one
-                        // hundred.
+                        // and at most one hundred actions. This is why entities are grouped by
+                        // partition key and chunks are capped at one hundred.
                         List<TableTransactionAction> transactions = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertMerge, entity)).ToList();
                         _tableClient.SubmitTransaction(transactions);
                     })
@@ -202,7 +202,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         public void InsertOrReplaceBatch(IEnumerable<T> entities)
         {
             Task.WaitAll(
-                SplitBatchList(entities).Select(list =>
+                entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list =>
                     Task.Factory.StartNew(() =>
                     {
                         List<TableTransactionAction> transactions = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();
