@@ -175,13 +175,12 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
 
 
         /// <summary>
-        /// DisplayNameAttribute takes priority over DisplayAttribute; with neither, the property
-        /// name is kept. Lookup uses typeof(T), so when obj's runtime type has properties T lacks,
-        /// attr is null and this throws.
+        /// DisplayNameAttribute takes priority over DisplayAttribute's name; with neither, the
+        /// property name is kept.
         /// </summary>
         private static string GetDisplayName<T>(MemberInfo propInfo)
         {
-            var attr = typeof(T).GetProperty(propInfo.Name);
+            var attr = propInfo;
             var dna = attr.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().Any() ? attr.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault() : null;
             string name = propInfo.Name;
 
@@ -193,7 +192,7 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
             {
                 var displayAttribute = attr.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().Any() ?
                     attr.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().FirstOrDefault() : null;
-                if (displayAttribute is not null)
+                if (displayAttribute?.Name is not null)
                 {
                     name = displayAttribute.Name;
                 }

@@ -19,7 +19,8 @@ public class ZipHelper
         foreach (var archiveEntry in entries)
         {
             var docStream = new MemoryStream();
-            await archiveEntry.Open().CopyToAsync(docStream);
+            await using var entryStream = archiveEntry.Open();
+            await entryStream.CopyToAsync(docStream);
 
             // Empty entries, including directory entries, are left out of the result.
             if (docStream.ToArray().Length != 0)

@@ -18,6 +18,7 @@ public class HelperTests
         public string Name { get; set; }
         [Display(Name = "Years")]
         public int Age { get; set; }
+        [Display(Description = "Home town")]
         public string City { get; set; }
     }
 
@@ -89,6 +90,8 @@ public class HelperTests
         Assert.Equal("Ana", dynamicObject["Full name"]);
         Assert.Equal(30, dynamicObject["Years"]);
         Assert.Equal("Cusco", dynamicObject["City"]);
+        IDictionary<string, object> asObject = ((object)person).GetDynamicObject(new Dictionary<string, string>());
+        Assert.Equal(("Ana", "Lima"), (asObject["Full name"], asObject["City"]));
         Assert.Equal("Lima", person.GetPropertyValue("City"));
         Assert.Null(person.GetPropertyValue("city"));
     }
@@ -143,6 +146,7 @@ public class HelperTests
         Assert.True(read.ExistClaim("role"));
         Assert.False(read.ExistClaim("role", "user"));
         Assert.False(read.ExistClaim("other"));
+        Assert.False(new UserContext().ExistClaim("role") || new UserContext().ExistClaim("role", "admin"));
         Assert.ThrowsAny<Exception>(() => CurrentSession.GetUserContext(new ClaimsPrincipal(new ClaimsIdentity())));
     }
 }

@@ -49,7 +49,7 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.DataBridge
                 request.Headers.Add(kv.Key,kv.Value);
             }
             
-            var response = await _client.SendAsync(request);
+            using var response = await _client.SendAsync(request);
             // Any non-2xx status becomes a plain Exception carrying only the status code.
             if (!response.IsSuccessStatusCode) throw new Exception($"Response Code {response.StatusCode}");
             var content = await response.Content.ReadAsStringAsync();
@@ -68,15 +68,16 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.DataBridge
             request.Headers.Add("Address", param.Address);
             request.Headers.Add("Tenant",param.Tenant.ToString());
 
-            var response = await _client.SendAsync(request);
+            using var response = await _client.SendAsync(request);
             if (!response.IsSuccessStatusCode) throw new Exception($"Response Code {response.StatusCode}");
             
-            // The body is read as text, so binary payloads may not round-trip.
+            // The body is read as text and, separately, as the bytes received, so binary payloads
+            // round-trip in ContentByteArray.
             var content = await response.Content.ReadAsStringAsync();
             return new DxBContentResponse
             {
                 ContentString = content,
-                ContentByteArray = Encoding.UTF8.GetBytes(content),
+                ContentByteArray = await response.Content.ReadAsByteArrayAsync(),
                 Metadata = response.Headers.ToDictionary(h => h.Key, h => h.Value.ToList())
             };
         }

@@ -30,19 +30,19 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.Genyus.Auth
         public ApplicationData CurrentApplication { get; set; }
         public DateTime Timestamp { get; set; }
         /// <summary>
-        /// Throws NullReferenceException when no claim set matches CurrentApplication.Id.
+        /// False when no claim set matches CurrentApplication.Id.
         /// </summary>
         public bool ExistClaim(string key, string value)
         {
             // Only the first entry for the application is checked; key and value must match
             // exactly.
-            return UserApplicationClaims.FirstOrDefault(x => x.ApplicationId == this.CurrentApplication.Id).Claims.Any(x => x.Key == key && x.Value == value);
+            return UserApplicationClaims.FirstOrDefault(x => x.ApplicationId == this.CurrentApplication.Id)?.Claims.Any(x => x.Key == key && x.Value == value) ?? false;
         }
 
         public bool ExistClaim(string key)
         {
             // Matches on key only.
-            return UserApplicationClaims.FirstOrDefault(x => x.ApplicationId == this.CurrentApplication.Id).Claims.Any(x => x.Key == key);
+            return UserApplicationClaims.FirstOrDefault(x => x.ApplicationId == this.CurrentApplication.Id)?.Claims.Any(x => x.Key == key) ?? false;
         }
 
         public int UserType { get; set; }
