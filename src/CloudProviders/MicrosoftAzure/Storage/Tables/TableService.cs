@@ -106,7 +106,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         {
             // Each batch of up to 100 entities sharing a partition key is built on its own task, and
             // the call blocks until all of those tasks have finished.
-            Task.WaitAll(entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list => Task.Factory.StartNew(() =>
+            Task.WaitAll(SplitBatchList(entities).Select(list => Task.Factory.StartNew(() =>
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertMerge, entity)).ToList();
@@ -116,7 +116,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
 
         public void InsertOrReplaceBatch(IEnumerable<T> entities)
         {
-            Task.WaitAll(entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list => Task.Factory.StartNew(() =>
+            Task.WaitAll(SplitBatchList(entities).Select(list => Task.Factory.StartNew(() =>
             {
                 // On a per request basis we can never modify the same entity more than once.
                 var batch = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();
@@ -132,12 +132,16 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             var resultList = new List<List<T>>();
             try
             {
-                var listCount = list.ToList().Count;
-                for (int index = 0; index < listCount; index += max)
+                // A transaction holds one partition key only, so each key's entities are cut apart.
+                foreach (var group in list.GroupBy(entity => entity.PartitionKey))
                 {
-                    // Batches are cut every 100 items, so 250 entities give batches of 100, 100
-                    // and 50, and empty input gives no batches.
-                    resultList.Add(list.Skip(index).Take(max).ToList());
+                    var listCount = group.Count();
+                    for (int index = 0; index < listCount; index += max)
+                    {
+                        // Batches are cut every 100 items, so 250 entities give batches of 100,
+                        // 100 and 50, and empty input gives no batches.
+                        resultList.Add(group.Skip(index).Take(max).ToList());
+                    }
                 }
             }
             catch (Exception e)

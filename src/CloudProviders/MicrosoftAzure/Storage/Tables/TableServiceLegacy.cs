@@ -184,7 +184,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         {
             // Each chunk runs as its own task, and the call blocks until every task has finished.
             Task.WaitAll(
-                entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list =>
+                SplitBatchList(entities).Select(list =>
                     Task.Factory.StartNew(() =>
                     {
                         // A table transaction can only hold entities that share one partition key,
@@ -202,7 +202,7 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
         public void InsertOrReplaceBatch(IEnumerable<T> entities)
         {
             Task.WaitAll(
-                entities.GroupBy(entity => entity.PartitionKey).SelectMany(group => SplitBatchList(group)).Select(list =>
+                SplitBatchList(entities).Select(list =>
                     Task.Factory.StartNew(() =>
                     {
                         List<TableTransactionAction> transactions = list.Select(entity => new TableTransactionAction(TableTransactionActionType.UpsertReplace, entity)).ToList();
@@ -220,16 +220,18 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Tab
             List<List<T>> batchLists = new List<List<T>>();
             try
             {
-                // The count is taken once up front so the loop knows how many chunks of max items
+                // A transaction holds one partition key only, so each key's entities are cut apart.
+                // Their count is taken once up front so the loop knows how many chunks of max items
                 // to cut.
-                int count = list.ToList().Count;
-                for (int i = 0; i < count; i += max)
+                foreach (var group in list.GroupBy(entity => entity.PartitionKey))
                 {
-                    // Each chunk covers positions i to i+max-1. For example, 250 entities with max
-                    // 100 give chunks of 100, 100 and 50. An empty input gives no chunks. The
-                    // input is enumerated again for every chunk, so it should give the same items
-                    // in the same order each time.
-                    batchLists.Add(list.Skip(i).Take(max).ToList());
+                    int count = group.Count();
+                    for (int i = 0; i < count; i += max)
+                    {
+                        // Each chunk covers positions i to i+max-1. For example, 250 entities with
+                        // max 100 give chunks of 100, 100 and 50. An empty input gives no chunks.
+                        batchLists.Add(group.Skip(i).Take(max).ToList());
+                    }
                 }
             }
             catch(Exception e)
