@@ -13,9 +13,6 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
         public static TAttribute GetAttribute<TAttribute>(this Enum enumValue)
             where TAttribute : Attribute
         {
-            // The result of this call is discarded.
-            enumValue.GetType().GetMembers();
-
             // Looks up the member by its ToString name, so a value that matches no single member
             // (combined flags or an undefined number) throws from First.
             return enumValue.GetType()

@@ -36,7 +36,7 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
             }
             catch
             {
-                return (T2)default(T2);
+                return default(T2);
             }
         }
 
@@ -130,7 +130,7 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
 
                     // Two properties sharing a display name collapse into one key; the later one
                     // wins.
-                    string name = GetDisplayName<T>(propInfo);
+                    string name = GetDisplayName(propInfo);
 
                     if (propInfo.GetIndexParameters().Length == 0)
                     {
@@ -178,10 +178,9 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
         /// DisplayNameAttribute takes priority over DisplayAttribute's name; with neither, the
         /// property name is kept.
         /// </summary>
-        private static string GetDisplayName<T>(MemberInfo propInfo)
+        private static string GetDisplayName(MemberInfo propInfo)
         {
-            var attr = propInfo;
-            var dna = attr.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().Any() ? attr.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault() : null;
+            var dna = propInfo.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().Any() ? propInfo.GetCustomAttributes(typeof(DisplayNameAttribute), true).Cast<DisplayNameAttribute>().FirstOrDefault() : null;
             string name = propInfo.Name;
 
             if (dna is not null)
@@ -190,8 +189,8 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
             }
             else
             {
-                var displayAttribute = attr.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().Any() ?
-                    attr.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().FirstOrDefault() : null;
+                var displayAttribute = propInfo.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().Any() ?
+                    propInfo.GetCustomAttributes(typeof(System.ComponentModel.DataAnnotations.DisplayAttribute), true).Cast<System.ComponentModel.DataAnnotations.DisplayAttribute>().FirstOrDefault() : null;
                 if (displayAttribute?.Name is not null)
                 {
                     name = displayAttribute.Name;

@@ -86,7 +86,7 @@ namespace LORVELOR.Guru.Framework.Base.MelreLix.DataBridge
         private byte[] ObjectToByteArray<T>(T obj)
         {
             // Serialize the object to JSON string
-            var jsonString = JsonSerializer.Serialize(obj, (JsonSerializerOptions)null);
+            var jsonString = JsonSerializer.Serialize(obj);
 
             // Convert the JSON string to byte array
             return Encoding.UTF8.GetBytes(jsonString);

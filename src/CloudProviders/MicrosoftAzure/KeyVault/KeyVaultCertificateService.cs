@@ -73,9 +73,8 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.KeyVault
                 var firstPrivateKey = collection.Cast<X509Certificate2>().FirstOrDefault(s => s.HasPrivateKey);
 
                 var pkcs12Content = firstPrivateKey.Export(X509ContentType.Pfx, string.Empty);
-                Convert.ToBase64String(pkcs12Content);
 
-                var cert = this.GetClient().ImportCertificateAsync(new ImportCertificateOptions(name ?? "", pkcs12Content)).GetAwaiter().GetResult();
+                this.GetClient().ImportCertificateAsync(new ImportCertificateOptions(name ?? "", pkcs12Content)).GetAwaiter().GetResult();
 
                 result.Expires = firstPrivateKey.NotAfter;
                 result.NotBefore = firstPrivateKey.NotBefore;

@@ -75,16 +75,16 @@ public class SearchService<T> : ISearchService<T> where T : SearchBase
         // of another type, including nullable ones, is left out of the index.
         var properties = typeof(T).GetProperties();
         List<SearchField> searchFields = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(string) && property.Name != nameof(SearchBase.id))
-            .Select((PropertyInfo property) => property.Name)
+            .Where(property => property.PropertyType == typeof(string) && property.Name != nameof(SearchBase.id))
+            .Select(property => property.Name)
             .ToList()
             .Select((prop) => new SearchField(prop, SearchFieldDataType.String))
             .ToList();
         SimpleField key = new(nameof(SearchBase.id), SearchFieldDataType.String) { IsKey = true };
         
         List<string> intNames = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(int))
-            .Select((PropertyInfo property) => property.Name)
+            .Where(property => property.PropertyType == typeof(int))
+            .Select(property => property.Name)
             .ToList();
         // int properties are stored as Int64 fields.
         searchFields.AddRange(intNames
@@ -92,24 +92,24 @@ public class SearchService<T> : ISearchService<T> where T : SearchBase
             .ToList());
         
         List<string> boolNames = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(bool))
-            .Select((PropertyInfo property) => property.Name)
+            .Where(property => property.PropertyType == typeof(bool))
+            .Select(property => property.Name)
             .ToList();
         searchFields.AddRange(boolNames
             .Select((prop) => new SearchField(prop, SearchFieldDataType.Boolean))
             .ToList());
 
         List<string> doubleNames = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(double))
-            .Select((PropertyInfo property) => property.Name)
+            .Where(property => property.PropertyType == typeof(double))
+            .Select(property => property.Name)
             .ToList();
         searchFields.AddRange(doubleNames
             .Select((prop) => new SearchField(prop, SearchFieldDataType.Double))
             .ToList());
 
         List<string> dateTimeOffsetNames = properties
-            .Where((PropertyInfo property) => property.PropertyType == typeof(DateTimeOffset))
-            .Select((PropertyInfo property) => property.Name)
+            .Where(property => property.PropertyType == typeof(DateTimeOffset))
+            .Select(property => property.Name)
             .ToList();
         searchFields.AddRange(dateTimeOffsetNames
             .Select((prop) => new SearchField(prop, SearchFieldDataType.DateTimeOffset))

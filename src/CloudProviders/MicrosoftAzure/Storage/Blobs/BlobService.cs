@@ -81,12 +81,12 @@ namespace LORVELOR.Guru.Framework.Base.CloudProviders.MicrosoftAzure.Storage.Blo
 
             var metadata = properties.Metadata;
 
-            using Stream stream = new MemoryStream();
+            using var stream = new MemoryStream();
             await blob.DownloadToAsync(stream);
 
             stream.Position = 0;
 
-            return new Tuple<byte[], IDictionary<string, string>>(((MemoryStream)stream).ToArray(), metadata);
+            return new Tuple<byte[], IDictionary<string, string>>(stream.ToArray(), metadata);
         }
 
         public async Task<string> GetText(string container, string name, Encoding encoding = null)
