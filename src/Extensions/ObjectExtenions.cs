@@ -164,10 +164,10 @@ namespace LORVELOR.Guru.Framework.Base.Extensions
         /// </summary>
         public static object GetPropertyValue<T>(this T obj, string property)
         {
-            var propertyExists = obj.GetType().GetProperties().FirstOrDefault(x => x.Name == property);
-            if (propertyExists is not null)
+            var propertyInfo = obj.GetType().GetProperties().FirstOrDefault(x => x.Name == property);
+            if (propertyInfo is not null)
             {
-                return propertyExists.GetValue(obj);
+                return propertyInfo.GetValue(obj);
             }
 
             return null;

@@ -181,15 +181,15 @@ public class SearchService<T> : ISearchService<T> where T : SearchBase
     }
 
     /// <summary>
-    /// Splits elements into consecutive lists of at most x items, and the last one may be shorter.
+    /// Splits elements into consecutive lists of at most chunkSize items, and the last one may be shorter.
     /// An empty input gives an empty list and no upload calls.
     /// </summary>
-    private List<List<T>> DivideListIntoChunks(IReadOnlyCollection<T> elements, int x)
+    private List<List<T>> DivideListIntoChunks(IReadOnlyCollection<T> elements, int chunkSize)
     {
         List<List<T>> listOfLists = new();
-        for (int i = 0; i < elements.Count; i += x)
+        for (int i = 0; i < elements.Count; i += chunkSize)
         {
-            var chunk = elements.Skip(i).Take(x).ToList();
+            var chunk = elements.Skip(i).Take(chunkSize).ToList();
             listOfLists.Add(chunk);
         }
         return listOfLists;

@@ -96,7 +96,7 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
 
     public async Task<CosmosDbResult<T>> GetItemsAsync(IReadOnlyList<(string, PartitionKey)> items)
     {
-        var skip = new List<T>();
+        var results = new List<T>();
         double requestChargeIte = 0;
 
 
@@ -107,14 +107,14 @@ public class CosmosDbService<T> : ICosmosDbService<T> where T : CosmosDbBase
         var result = await _container.ReadManyItemsAsync<T>(items);
 
         requestChargeIte += result.RequestCharge;
-        skip.AddRange(result.Resource);
+        results.AddRange(result.Resource);
 
 
         return new CosmosDbResult<T>()
         {
-            Items = skip,
+            Items = results,
             RequestCharge = requestChargeIte,
-            Count = skip.Count,
+            Count = results.Count,
             Query = "",
             RoundTrips = 1,
             ContinuationToken = null,
